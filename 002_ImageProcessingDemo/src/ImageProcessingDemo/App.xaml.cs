@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ImageProcessingDemo
+{
+    public partial class App : Application
+    {
+    }
+}
