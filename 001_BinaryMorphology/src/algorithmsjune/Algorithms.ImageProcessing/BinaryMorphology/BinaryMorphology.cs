@@ -17,6 +17,7 @@ namespace Algorithms.ImageProcessing
 
 
         private BigInteger PackedImage;
+        private BigInteger ImageMask;
         private bool[] BinaryInput { get; set; }
         private int Width { get; set; }
         private int Height { get; set; }
@@ -43,6 +44,12 @@ namespace Algorithms.ImageProcessing
             byte[] bytes = new byte[(BinaryInput.Length >> 3) + 1];
             input.CopyTo(bytes, 0);
             PackedImage = new BigInteger(bytes);
+
+            //the image pixels without the padding, so that what falls outside stays clear
+            for (int i = 0; i < height; i++)
+            {
+                ImageMask |= ((BigInteger.One << width) - 1) << (i * Width + Padding);
+            }
         }
 
         public void ApplyHitOrMissTransform(HitOrMissMask hmMask, ref BigInteger input, out BigInteger output)
@@ -67,7 +74,7 @@ namespace Algorithms.ImageProcessing
             }
 
 
-            output = (hit & ~miss);
+            output = (hit & ~miss) & ImageMask;
         }
 
         public void ApplyHitOrMissTransform(HitOrMissMask hmMask)
@@ -102,10 +109,11 @@ namespace Algorithms.ImageProcessing
 
         private void Dilate(byte[] mask, int width, int xCenter, int yCenter, ref BigInteger input, out BigInteger output)
         {
-            var hm = mask.Select(p => p == 0 ? (sbyte)0 : (sbyte)-1).ToArray();
-            var hmMask = new HitOrMissMask(hm, width, xCenter, yCenter);
+            //the mask is reflected, so that each set pixel stamps the mask around it at its centre
+            var hm = mask.Reverse().Select(p => p == 0 ? (sbyte)0 : (sbyte)-1).ToArray();
+            var hmMask = new HitOrMissMask(hm, width, width - 1 - xCenter, mask.Length / width - 1 - yCenter);
             ApplyHitOrMissTransform(hmMask, ref input, out output);
-            output = ~output;
+            output = ~output & ImageMask;
         }
 
         public void Dilate(byte[] mask, int width, int xCenter, int yCenter)
@@ -212,7 +220,7 @@ namespace Algorithms.ImageProcessing
         {
             var shifts = GetSortedNeighborhoodBits(ref imageIn, count);
 
-            imageOut = imageIn | shifts[(count - 1)];
+            imageOut = (imageIn | shifts[(count - 1)]) & ImageMask;
         }
 
         private BigInteger[] GetSortedNeighborhoodBits(ref BigInteger imageIn, int count)
