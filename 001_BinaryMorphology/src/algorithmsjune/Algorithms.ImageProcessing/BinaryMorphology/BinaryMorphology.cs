@@ -46,10 +46,14 @@ namespace Algorithms.ImageProcessing
             PackedImage = new BigInteger(bytes);
 
             //the image pixels without the padding, so that what falls outside stays clear
-            for (int i = 0; i < height; i++)
+            var inside = new BitArray(BinaryInput.Length);
+            for (int i = 0; i < height * width; i++)
             {
-                ImageMask |= ((BigInteger.One << width) - 1) << (i * Width + Padding);
+                inside[i / width * Width + Padding + i % width] = true;
             }
+            byte[] insideBytes = new byte[bytes.Length];
+            inside.CopyTo(insideBytes, 0);
+            ImageMask = new BigInteger(insideBytes);
         }
 
         public void ApplyHitOrMissTransform(HitOrMissMask hmMask, ref BigInteger input, out BigInteger output)
