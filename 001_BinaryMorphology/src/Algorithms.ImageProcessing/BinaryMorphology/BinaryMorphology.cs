@@ -167,7 +167,7 @@ namespace Algorithms.ImageProcessing
         private bool[] GetBoolArray(BigInteger image)
         {
 
-            bool[] perimOut = new bool[(Width - Padding) * Height];
+            bool[] pixels = new bool[(Width - Padding) * Height];
 
             //writing out the output
             byte[] imageBytes = image.ToByteArray();
@@ -181,15 +181,15 @@ namespace Algorithms.ImageProcessing
                 
                 int start = i * (Width - Padding);
 
-                int count = System.Math.Max(0, System.Math.Min(perimOut.Length,start + Width - Padding) - i * (Width - Padding));
+                int count = System.Math.Max(0, System.Math.Min(pixels.Length,start + Width - Padding) - start);
                 count = System.Math.Min(count, outputBits.Length - (i * Width + Padding));
 
                 if(count > 0)
-                    System.Buffer.BlockCopy(outputBits, i * Width +Padding, perimOut, start, count);
+                    System.Buffer.BlockCopy(outputBits, i * Width +Padding, pixels, start, count);
 
             }
 
-            return perimOut;
+            return pixels;
             
         }
 
@@ -212,7 +212,7 @@ namespace Algorithms.ImageProcessing
         {
             var shifts = GetSortedNeighborhoodBits(ref imageIn, count);
 
-            imageOut = imageIn & shifts[8 - (count)];
+            imageOut = imageIn & shifts[8 - count];
         }
 
         public void Dilate(int count)
@@ -224,7 +224,7 @@ namespace Algorithms.ImageProcessing
         {
             var shifts = GetSortedNeighborhoodBits(ref imageIn, count);
 
-            imageOut = (imageIn | shifts[(count - 1)]) & ImageMask;
+            imageOut = (imageIn | shifts[count - 1]) & ImageMask;
         }
 
         private BigInteger[] GetSortedNeighborhoodBits(ref BigInteger imageIn, int count)
@@ -234,11 +234,11 @@ namespace Algorithms.ImageProcessing
             BigInteger temp;
             BigInteger[] shifts = new BigInteger[8];
             int index = 0;
-            for (int y = -1; y <= 1; y++)
+            for (int x = -1; x <= 1; x++)
             {
-                for (int x = -Width; x <= Width; x += Width)
+                for (int y = -Width; y <= Width; y += Width)
                 {
-                    if (y != 0 || x != 0)
+                    if (x != 0 || y != 0)
                     {
                         shifts[index] = imageIn << (x + y);
                         index++;

@@ -29,12 +29,9 @@ namespace Algorithms.ImageProcessing
             {
                 if (hitmiss[i] != 0)
                 {
-                    sbyte x = (sbyte)(i % width - xCenter);
-                    sbyte y = (sbyte)(i / width - yCenter);
-
-                    HitOrMissX[index] = (sbyte)x;
-                    HitOrMissY[index] = (sbyte)y;
-                    HitOrMiss[index] = (sbyte)hitmiss[i];
+                    HitOrMissX[index] = (sbyte)(i % width - xCenter);
+                    HitOrMissY[index] = (sbyte)(i / width - yCenter);
+                    HitOrMiss[index] = hitmiss[i];
                     index++;
                 }
             }
