@@ -115,32 +115,30 @@ namespace ImageProcessingDemo
                 BitmapFrame frame = decoder.Frames[0];
                 PixelFormat format = frame.Format;
 
-                BitmapSource bitmapSource = decoder.Frames[0];
-
                 ch1 = new ushort[frame.PixelWidth * frame.PixelHeight];
                 width = frame.PixelWidth;
                 height = ch1.Length / width;
 
                 if (format == PixelFormats.Gray16)
                 {
-                    bitmapSource.CopyPixels(ch1, 2 * frame.PixelWidth, 0);
+                    frame.CopyPixels(ch1, 2 * frame.PixelWidth, 0);
                     ushort maxValue = ch1.Max();
 
                     for (int i = 0; i < ch1.Length; i++)
                     {
-                        ch1[i] = ((ch1[i] > (scrollBarThreshold.Value / 100.0 * maxValue))) ? (ushort)1 : (ushort)(0);
+                        ch1[i] = ch1[i] > scrollBarThreshold.Value / 100.0 * maxValue ? (ushort)1 : (ushort)0;
                     }
                 }
                 else if (format == PixelFormats.Gray8)
                 {
                     byte[] data = new byte[ch1.Length];
-                    bitmapSource.CopyPixels(data, frame.PixelWidth, 0);
-                    ushort maxValue = (ushort)((data.Max() << 8));
+                    frame.CopyPixels(data, frame.PixelWidth, 0);
+                    ushort maxValue = (ushort)(data.Max() << 8);
 
                     for (int i = 0; i < ch1.Length; i++)
                     {
-                        ushort max = (ushort)((data[i] << 8));
-                        if (max > (scrollBarThreshold.Value / 100.0 * maxValue))
+                        ushort value = (ushort)(data[i] << 8);
+                        if (value > scrollBarThreshold.Value / 100.0 * maxValue)
                         {
                             ch1[i] = 1;
                         }
@@ -149,12 +147,12 @@ namespace ImageProcessingDemo
                 else if (format == PixelFormats.Bgra32)
                 {
                     uint[] data = new uint[ch1.Length];
-                    bitmapSource.CopyPixels(data, frame.PixelWidth * 4, 0);
+                    frame.CopyPixels(data, frame.PixelWidth * 4, 0);
                     ushort maxValue = (ushort)data.Select(p => p & 255).Max();
 
                     for (int i = 0; i < ch1.Length; i++)
                     {
-                        ch1[i] = (((data[i] & 255) > (scrollBarThreshold.Value / 100.0 * maxValue))) ? (ushort)1 : (ushort)(0);
+                        ch1[i] = (data[i] & 255) > scrollBarThreshold.Value / 100.0 * maxValue ? (ushort)1 : (ushort)0;
                     }
                 }
 
